@@ -1,4 +1,3 @@
-using LorraRex.Backend;
 using System.Windows;
 using System.Windows.Controls;
 

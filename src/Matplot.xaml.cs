@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace LorraRex
@@ -55,6 +57,22 @@ namespace LorraRex
         private void Wizard_Help(object sender, RoutedEventArgs e)
         {
             Process.Start("https://matplotlib.org/");
+        }
+
+        /// <summary>
+        /// Called when another plot type is selected: the data page shows that plot
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void lstPlots_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            BasePlotInput plotType = (BasePlotInput)lstPlots.SelectedItem;
+            if (plotType == null)
+                return;
+            DataPage.Content = plotType;
+            DataPage.Title = plotType.PageTitle;
+            DataPage.Description = plotType.PageDescription;
+            DataPage.SetBinding(WizardPage.CanSelectNextPageProperty, new Binding("Valid") { Source = plotType });
         }
 
         /// <summary>

@@ -168,6 +168,7 @@ namespace LorraRex
         {
             if(IsRunning == true) { return; }
             try { if (File.Exists(HtmlFile)) { File.Delete(HtmlFile); } } catch { }
+            if (GlobalOptions.Instance.ZalsadexOptions.DeleteLogOnPreview) { try { File.Delete(Temp + "\\zalsadex.log"); } catch { } }
             base.Start();
         }
     }
@@ -192,6 +193,13 @@ namespace LorraRex
         public string GetLog()
         {
             return File.Exists(Temp + "\\zalsadex.log") ? File.ReadAllText(Temp + "\\zalsadex.log") : null;
+        }
+
+        public override void Start()
+        {
+            if (IsRunning == true) { return; }
+            if (GlobalOptions.Instance.ZalsadexOptions.DeleteLogOnCompile) { try { File.Delete(Temp + "\\zalsadex.log"); } catch { } }
+            base.Start();
         }
     }
 

@@ -97,7 +97,7 @@ namespace LorraRex
                                     {
                                         Width = 30,
                                         Height = 20,
-                                        Source = new BitmapImage(new Uri("pack://application:,,,/calraLio;component/Resources/pro.png")),
+                                        Source = new BitmapImage(new Uri("pack://application:,,,/examU;component/Resources/pro.png")),
                                         Stretch = Stretch.Uniform,
                                         StretchDirection = StretchDirection.Both,
                                         HorizontalAlignment = HorizontalAlignment.Stretch,

@@ -12,6 +12,7 @@ using ICSharpCode.AvalonEdit.CodeCompletion;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
 using ICSharpCode.AvalonEdit.Folding;
+using ICSharpCode.AvalonEdit.Highlighting;
 using ICSharpCode.AvalonEdit.Indentation;
 using ICSharpCode.AvalonEdit.Rendering;
 using ICSharpCode.AvalonEdit.Search;
@@ -98,6 +99,7 @@ namespace LorraRex
 
             InitializeComponent();
 
+            editor.SyntaxHighlighting = HighlightingManager.Instance.GetDefinition("ZALSADEX");
             searchPanel = SearchPanel.Install(editor);
             this.ConfigureEditor();
             editor.TextArea.Document.Changed += Document_Changed;

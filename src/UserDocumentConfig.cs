@@ -48,7 +48,7 @@ namespace LorraRex
                     RaiseUpdate(oldUpdate);
                 return false;
             }
-            string[] lines = text.Substring(c[0], (c[1] + 11) - c[0]).Trim().Split(new char[] { '\n' });
+            string[] lines = text.Substring(c[0], c[1] - c[0]).Trim().Split(new char[] { '\n' });
             if (lines != null)
             {
                 for (int i = 0; i < lines.Length; i++)
@@ -102,6 +102,7 @@ namespace LorraRex
 
         public override string UpdateText(string text)
         {
+            text = text.Replace("@endconfig@", "@;config@").Replace("@endpreamble@","@;preamble@");
             var c = (text.IndexOf("@;config@") < 0) ? GetBlock(text, "@config@", "@endconfig@") : GetBlock(text, "@config@", "@;config@");
             var lines = new List<String>(UnknownParameters.ToArray());
             if (Matlab.HasValue)
@@ -127,7 +128,6 @@ namespace LorraRex
                     configBlock.AppendLine("\t\t" + x);
                 configBlock.Append("\t@;config@");
             }
-            text = text.Replace("@endconfig@", "@;config@").Replace("@endpreamble@","@;preamble@");
             if (c == null)
             {
                 if (text.StartsWith("@exam@"))

@@ -77,10 +77,10 @@ namespace LorraRex.Excel
           // Get the cell format object
           CellFormat cf = (cell.StyleIndex != null) ? (CellFormat)cellFormats.ElementAt((int)cell.StyleIndex.Value) : null;
 
-          if (cell.DataType != null)
+          if (cell.DataType != null || cell.CellValue != null)
           {
             String str = null;
-            switch(cell.DataType.Value)
+            switch(cell.DataType != null ? cell.DataType.Value : CellValues.Number)
             {
               case CellValues.SharedString:
                 if (sharedStringTablePart == null)
@@ -210,7 +210,7 @@ namespace LorraRex.Excel
             {
               o = str;
             }
-          } // if (cell.DataType != null)
+          } // if (cell.DataType != null || cell.CellValue != null)
           cells[cell.CellReference.Value] = o;
         }
       }
