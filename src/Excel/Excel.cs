@@ -77,7 +77,7 @@ namespace LorraRex.Excel
           // Get the cell format object
           CellFormat cf = (cell.StyleIndex != null) ? (CellFormat)cellFormats.ElementAt((int)cell.StyleIndex.Value) : null;
 
-          if (cell.DataType != null || cell.CellValue != null)
+          if (cell.DataType != null || !string.IsNullOrEmpty(cell.CellValue?.Text))
           {
             String str = null;
             switch(cell.DataType != null ? cell.DataType.Value : CellValues.Number)
@@ -142,7 +142,7 @@ namespace LorraRex.Excel
                 }
                 break;
               case CellValues.Boolean:
-                if (cell.InnerText == "0")
+                if (cell.CellValue.Text == "0")
                 {
                   o = false;
                 }
@@ -152,13 +152,13 @@ namespace LorraRex.Excel
                 }
                 break;
               case CellValues.Number:
-                o = double.Parse(cell.InnerText, CultureInfo.InvariantCulture);
+                o = double.Parse(cell.CellValue.Text, CultureInfo.InvariantCulture);
                 break;
               case CellValues.InlineString:
                 str = new String { Text = cell.InlineString.Text.Text };
                 break;
               case CellValues.String:
-                str = new String { Text = cell.InnerText };
+                str = new String { Text = cell.CellValue.Text };
                 break;
             }
             if(str != null && cf != null)
@@ -210,7 +210,7 @@ namespace LorraRex.Excel
             {
               o = str;
             }
-          } // if (cell.DataType != null || cell.CellValue != null)
+          } // if (cell.DataType != null || !string.IsNullOrEmpty(cell.CellValue?.Text))
           cells[cell.CellReference.Value] = o;
         }
       }

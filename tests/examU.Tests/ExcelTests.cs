@@ -31,9 +31,18 @@ namespace LorraRex.Tests
             return new Cell { CellReference = reference, DataType = type, CellValue = new CellValue(value) };
         }
 
+        private static Cell Formula(string reference, CellValues? type, string value)
+        {
+            var cell = new Cell(new CellFormula("SUM(A1:B1)"), new CellValue(value)) { CellReference = reference };
+            if (type != null)
+                cell.DataType = type.Value;
+            return cell;
+        }
+
         /// <summary>
         /// Sheet "Data": A1 bold (by cell style) "Question", B1 rich text "bold " + "italic",
-        /// A2 2.5 (a number as Excel writes it, with no type), B2 TRUE, C3 FALSE. Sheet "Other": AA10 "x".
+        /// A2 2.5 (a number as Excel writes it, with no type), B2 TRUE, C3 FALSE, formulas with their values
+        /// A4 3.75, B4 "ab", C4 FALSE and D4 (never calculated). Sheet "Other": AA10 "x".
         /// </summary>
         private string WriteWorkbook()
         {
@@ -54,7 +63,8 @@ namespace LorraRex.Tests
                 AddSheet(wbp, 1, "Data",
                     new Row(Shared("A1", 0, 1), Shared("B1", 1)) { RowIndex = 1 },
                     new Row(new Cell { CellReference = "A2", CellValue = new CellValue("2.5") }, Value("B2", CellValues.Boolean, "1")) { RowIndex = 2 },
-                    new Row(Value("C3", CellValues.Boolean, "0")) { RowIndex = 3 });
+                    new Row(Value("C3", CellValues.Boolean, "0")) { RowIndex = 3 },
+                    new Row(Formula("A4", null, "3.75"), Formula("B4", CellValues.String, "ab"), Formula("C4", CellValues.Boolean, "0"), Formula("D4", null, "")) { RowIndex = 4 });
                 AddSheet(wbp, 2, "Other", new Row(Value("AA10", CellValues.String, "x")) { RowIndex = 10 });
             }
             return file;
@@ -93,9 +103,13 @@ namespace LorraRex.Tests
             Assert.Equal(2.5, ws[1, 0]);
             Assert.Equal(true, ws[new Excel.Address("B2")]);
             Assert.Equal(false, ws["C3"]);
+            Assert.Equal(3.75, ws["A4"]);
+            Assert.Equal("ab", ws["B4"].ToString());
+            Assert.Equal(false, ws["C4"]);
             Assert.Null(ws["D4"]);
+            Assert.Null(ws["E5"]);
             Assert.Equal("A1", ws.Minimum().ToString());
-            Assert.Equal("C3", ws.Maximum().ToString());
+            Assert.Equal("D4", ws.Maximum().ToString());
             Assert.Equal("x", wb[1][9, 26].ToString());
         }
 
