@@ -112,7 +112,7 @@ namespace LorraRex
                 count++;
                 return tbReplace.Text;
             });
-            if (count > 0) editor.Text = text;
+            if (count > 0) editor.Document.Text = text;
             MessageBox.Show(this, count + " occurrence(s) replaced.", Title, MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
