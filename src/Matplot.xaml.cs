@@ -60,13 +60,15 @@ namespace LorraRex
         }
 
         /// <summary>
-        /// Called when another plot type is selected: the data page shows that plot
+        /// Called when another plot type is selected: the data page shows that plot; without a
+        /// selection there is no next page
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void lstPlots_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             BasePlotInput plotType = (BasePlotInput)lstPlots.SelectedItem;
+            IntroPage.CanSelectNextPage = plotType != null;
             if (plotType == null)
                 return;
             DataPage.Content = plotType;
