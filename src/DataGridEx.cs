@@ -1,6 +1,8 @@
 using System.Data;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace LorraRex {
 	/// <summary>
@@ -19,16 +21,13 @@ namespace LorraRex {
 		public DataTable DataTable { get; private set; }
 
 		/// <summary>
-		/// The column names; setting it renames the columns and adds the missing ones.
+		/// The column names; setting it adds a column for each name.
 		/// </summary>
 		public string[] ColumnHeaders {
 			get { return this.DataTable.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray(); }
 			set {
 				this.ItemsSource = null;
-				for (int c = 0; c < value.Length; c++) {
-					if (c < this.DataTable.Columns.Count) { this.DataTable.Columns[c].ColumnName = value[c]; }
-					else { AddColumn(value[c]); }
-				}
+				foreach (string name in value) { AddColumn(name); }
 				this.ItemsSource = this.DataTable.DefaultView;
 			}
 		}
@@ -37,7 +36,6 @@ namespace LorraRex {
 			get { return this.DataTable.Rows.Count; }
 			set {
 				while (this.DataTable.Rows.Count < value) { this.DataTable.Rows.Add(this.DataTable.NewRow()); }
-				while (this.DataTable.Rows.Count > value) { this.DataTable.Rows.RemoveAt(this.DataTable.Rows.Count - 1); }
 			}
 		}
 
@@ -46,29 +44,29 @@ namespace LorraRex {
 			set {
 				this.ItemsSource = null;
 				while (this.DataTable.Columns.Count < value) { AddColumn("Dataset " + (this.DataTable.Columns.Count + 1)); }
-				while (this.DataTable.Columns.Count > value) { this.DataTable.Columns.RemoveAt(this.DataTable.Columns.Count - 1); }
 				this.ItemsSource = this.DataTable.DefaultView;
 			}
 		}
 
 		/// <summary>
-		/// Replaces columns and rows by those of the imported table; cells that are no number become 0.0.
+		/// Replaces columns and rows by those of the imported table, whose cells are all doubles.
 		/// </summary>
 		public void SetDataTable(DataTable data) {
 			this.ItemsSource = null;
 			this.DataTable.Clear();
 			this.DataTable.Columns.Clear();
 			foreach (DataColumn column in data.Columns) { AddColumn(column.ColumnName); }
-			foreach (DataRow row in data.Rows) {
-				DataRow newRow = this.DataTable.NewRow();
-				for (int c = 0; c < data.Columns.Count; c++) {
-					double value;
-					if (row[c] is double) { newRow[c] = row[c]; }
-					else if (double.TryParse(row[c].ToString(), out value)) { newRow[c] = value; }
-				}
-				this.DataTable.Rows.Add(newRow);
-			}
+			foreach (DataRow row in data.Rows) { this.DataTable.Rows.Add(row.ItemArray); }
 			this.ItemsSource = this.DataTable.DefaultView;
+		}
+
+		/// <summary>
+		/// Binds a generated column by its property descriptor: in a path, the column name's
+		/// ".", "/", "[" and "]" would be syntax.
+		/// </summary>
+		protected override void OnAutoGeneratingColumn(DataGridAutoGeneratingColumnEventArgs e) {
+			((DataGridBoundColumn)e.Column).Binding = new Binding { Path = new PropertyPath("(0)", e.PropertyDescriptor) };
+			base.OnAutoGeneratingColumn(e);
 		}
 
 		private void AddColumn(string name) {
