@@ -74,8 +74,9 @@ namespace LorraRex {
         }
         foldingStart = document.Text.IndexOf("@;" + item + "@");
         while (foldingStart >= 0) {
-          foldingStruct.Add(foldingStart + item.Length + 5, '-');
-          foldingStart = document.Text.IndexOf("@;" + item + "@", foldingStart + item.Length + 5);
+          int foldingEnd = Math.Min(foldingStart + item.Length + 5, document.Text.Length);
+          foldingStruct.Add(foldingEnd, '-');
+          foldingStart = document.Text.IndexOf("@;" + item + "@", foldingEnd);
         }
         NewFolding folding = foldingStruct.Pop(document);
         while (folding.StartOffset >= 0 && folding.EndOffset > folding.StartOffset) {
