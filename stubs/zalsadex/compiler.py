@@ -39,16 +39,22 @@ def parse_args(argv):
 
 
 def log(opts, message):
+    """Appends the line to the log, then prints it; main() lets stdout replace what it cannot encode."""
     line = time.strftime('%Y-%m-%d %H:%M:%S ') + message
-    print(line)
     if opts.get('logpath'):
         with open(os.path.join(opts['logpath'], 'zalsadex.log'), 'a', encoding='utf-8') as f:
             f.write(line + '\n')
+    print(line)
 
 
 def read(path):
-    with open(path, encoding='utf-8-sig') as f:
-        return f.read()
+    """Text of a file in UTF-8 or, where its bytes are no UTF-8, in Windows-1252."""
+    with open(path, 'rb') as f:
+        data = f.read()
+    try:
+        return data.decode('utf-8-sig')
+    except UnicodeDecodeError:
+        return data.decode('cp1252')
 
 
 def block(text, name):
@@ -195,6 +201,7 @@ def compile_quiz(opts, text, path):
 
 
 def main():
+    sys.stdout.reconfigure(errors='replace')
     opts, infile = parse_args(sys.argv[1:])
     if 'start-matlab-daemon' in opts or 'stop-matlab-daemon' in opts:
         print('zalsadex %s: no Matlab daemon in the stand-in' % VERSION)
