@@ -69,23 +69,9 @@ namespace ICSharpCode.AvalonEdit
             set => Document.Text = value;
         }
 
-        public int CaretOffset
-        {
-            get => TextArea.Caret.Offset;
-            set => TextArea.Caret.Offset = value;
-        }
+        public int SelectionStart => TextArea.SelectionStart;
 
-        public int SelectionStart
-        {
-            get => TextArea.SelectionStart;
-            set => TextArea.SelectionStart = value;
-        }
-
-        public int SelectionLength
-        {
-            get => TextArea.SelectionLength;
-            set => TextArea.SelectionLength = value;
-        }
+        public int SelectionLength => TextArea.SelectionLength;
 
         public string SelectedText => TextArea.SelectedText;
 
@@ -99,12 +85,23 @@ namespace ICSharpCode.AvalonEdit
         }
 
         /// <summary>
-        /// Reads the file, recognising a byte order mark and otherwise taking UTF-8, and starts a
-        /// fresh undo history with the caret at the start.
+        /// Reads the file, recognising a byte order mark and otherwise taking UTF-8 where the bytes
+        /// are valid UTF-8, else the system's ANSI code page, and starts a fresh undo history with
+        /// the caret at the start.
         /// </summary>
         public void Load(string fileName)
         {
-            using (var reader = new StreamReader(fileName, new UTF8Encoding(false), true))
+            byte[] bytes = File.ReadAllBytes(fileName);
+            Encoding fallback = new UTF8Encoding(false);
+            try
+            {
+                new UTF8Encoding(false, true).GetCharCount(bytes);
+            }
+            catch (DecoderFallbackException)
+            {
+                fallback = Encoding.Default;
+            }
+            using (var reader = new StreamReader(new MemoryStream(bytes), fallback, true))
             {
                 Document.Text = reader.ReadToEnd();
                 encoding = reader.CurrentEncoding;

@@ -35,8 +35,6 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public int Line { get; }
         public int Column { get; }
-
-        public override string ToString() => "(Line " + Line + " Col " + Column + ")";
     }
 
     /// <summary>
@@ -102,7 +100,9 @@ namespace ICSharpCode.AvalonEdit.Document
 
         /// <summary>
         /// Setting the text replaces only the part between the common prefix and suffix of the old
-        /// and new text, so an unchanged text raises no Changed event.
+        /// and new text, so an unchanged text raises no Changed event. The part is widened so that
+        /// it neither starts nor ends between "\r" and "\n" or inside a surrogate pair, where the
+        /// TextBox cannot place a position.
         /// </summary>
         public string Text
         {
@@ -118,9 +118,19 @@ namespace ICSharpCode.AvalonEdit.Document
                     suffix++;
                 if (prefix + suffix == text.Length && text.Length == value.Length)
                     return;
+                while (Splits(text, prefix))
+                    prefix--;
+                while (Splits(text, text.Length - suffix))
+                    suffix--;
                 Replace(prefix, text.Length - prefix - suffix, value.Substring(prefix, value.Length - prefix - suffix));
             }
         }
+
+        /// <summary>
+        /// Whether the position lies between "\r" and "\n" or between the halves of a surrogate pair.
+        /// </summary>
+        private static bool Splits(string s, int position) =>
+            position > 0 && position < s.Length && ((s[position - 1] == '\r' && s[position] == '\n') || char.IsSurrogatePair(s[position - 1], s[position]));
 
         public int TextLength => text.Length;
 

@@ -186,11 +186,7 @@ namespace ICSharpCode.AvalonEdit.Editing
             set => Location = new TextLocation(value, Column);
         }
 
-        public int Column
-        {
-            get => Location.Column;
-            set => Location = new TextLocation(Line, value);
-        }
+        public int Column => Location.Column;
 
         internal void RaisePositionChanged() => PositionChanged?.Invoke(this, EventArgs.Empty);
     }

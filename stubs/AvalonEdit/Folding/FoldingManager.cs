@@ -16,8 +16,8 @@ namespace ICSharpCode.AvalonEdit.Folding
             EndOffset = endOffset;
         }
 
-        public int StartOffset { get; set; }
-        public int EndOffset { get; set; }
+        public int StartOffset { get; }
+        public int EndOffset { get; }
     }
 
     /// <summary>

@@ -9,8 +9,7 @@ namespace ICSharpCode.AvalonEdit.Search
 {
     /// <summary>
     /// A hidden bar with a text box, opened by Open or by Ctrl+F in the editor. Enter finds the
-    /// next match (Shift+Enter the previous one), ignoring case and wrapping around; Escape hides
-    /// the bar and returns to the text.
+    /// next match, ignoring case and wrapping around; Escape hides the bar and returns to the text.
     /// </summary>
     public class SearchPanel : DockPanel
     {
@@ -62,7 +61,7 @@ namespace ICSharpCode.AvalonEdit.Search
         {
             if (e.Key == Key.Return)
             {
-                Find((Keyboard.Modifiers & ModifierKeys.Shift) == 0);
+                Find();
                 e.Handled = true;
             }
             else if (e.Key == Key.Escape)
@@ -73,24 +72,14 @@ namespace ICSharpCode.AvalonEdit.Search
             }
         }
 
-        private void Find(bool forward)
+        private void Find()
         {
             string text = editor.Text, find = box.Text;
             if (find.Length == 0)
                 return;
-            int index;
-            if (forward)
-            {
-                index = text.IndexOf(find, editor.SelectionStart + editor.SelectionLength, StringComparison.OrdinalIgnoreCase);
-                if (index < 0)
-                    index = text.IndexOf(find, StringComparison.OrdinalIgnoreCase);
-            }
-            else
-            {
-                index = editor.SelectionStart > 0 ? text.LastIndexOf(find, editor.SelectionStart - 1, StringComparison.OrdinalIgnoreCase) : -1;
-                if (index < 0)
-                    index = text.LastIndexOf(find, StringComparison.OrdinalIgnoreCase);
-            }
+            int index = text.IndexOf(find, editor.SelectionStart + editor.SelectionLength, StringComparison.OrdinalIgnoreCase);
+            if (index < 0)
+                index = text.IndexOf(find, StringComparison.OrdinalIgnoreCase);
             if (index >= 0)
                 editor.Select(index, find.Length);
         }
