@@ -70,10 +70,16 @@ namespace LorraRex {
 		}
 
 		private void AddColumn(string name) {
-			// column names must be unique within the table
+			this.DataTable.Columns.Add(new DataColumn(UniqueColumnName(this.DataTable, name), typeof(double)) { DefaultValue = 0.0 });
+		}
+
+		/// <summary>
+		/// The name, or the name followed by the first free number from 2: column names must be unique within a table.
+		/// </summary>
+		internal static string UniqueColumnName(DataTable table, string name) {
 			string unique = name;
-			for (int i = 2; this.DataTable.Columns.Contains(unique); i++) { unique = name + " " + i; }
-			this.DataTable.Columns.Add(new DataColumn(unique, typeof(double)) { DefaultValue = 0.0 });
+			for (int i = 2; table.Columns.Contains(unique); i++) { unique = name + " " + i; }
+			return unique;
 		}
 	}
 }

@@ -193,11 +193,7 @@ namespace LorraRex
                 string name = (header && c < rows[0].Length) ? (rows[0][c]?.ToString() ?? "").Trim() : "";
                 if (name.Length == 0)
                     name = "Column " + new Excel.Address(0, c).ToString().TrimEnd('1');
-                // column names must be unique within the table
-                string unique = name;
-                for (int i = 2; table.Columns.Contains(unique); i++)
-                    unique = name + " " + i;
-                table.Columns.Add(unique, DecimalOnly ? typeof(double) : typeof(object));
+                table.Columns.Add(DataGridEx.UniqueColumnName(table, name), DecimalOnly ? typeof(double) : typeof(object));
             }
 
             for (int r = header ? 1 : 0; r < rows.Count; r++)

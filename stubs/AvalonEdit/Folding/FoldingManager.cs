@@ -1,7 +1,6 @@
-// Stand-in for AvalonEdit written for this project: foldings are kept, not drawn.
+// Stand-in for AvalonEdit written for this project: foldings are taken, not drawn.
 using ICSharpCode.AvalonEdit.Editing;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace ICSharpCode.AvalonEdit.Folding
 {
@@ -21,18 +20,14 @@ namespace ICSharpCode.AvalonEdit.Folding
     }
 
     /// <summary>
-    /// Holds the foldings last given to it. The stand-in editor cannot collapse text, so they are
-    /// not shown.
+    /// Takes the foldings and drops them: the stand-in editor cannot collapse text.
     /// </summary>
     public class FoldingManager
     {
-        private List<NewFolding> foldings = new List<NewFolding>();
-
         public static FoldingManager Install(TextArea textArea) => new FoldingManager();
 
         public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)
         {
-            foldings = newFoldings.ToList();
         }
     }
 }
