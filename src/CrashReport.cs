@@ -33,6 +33,7 @@ namespace LorraRex
         /// Field order and the 128-character CSDVersion buffer set the marshalled layout that
         /// RtlGetVersion fills, and OSVersionInfoSize must hold that layout's size before the call.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         internal struct OSVERSIONINFOEX
         {
             internal int OSVersionInfoSize;

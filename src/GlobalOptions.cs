@@ -7,6 +7,7 @@
  */
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -55,13 +56,14 @@ namespace LorraRex
 				@"C:\"
 			};
 			// Tries each candidate base folder in order. An existing examU folder there is first
-			// deleted with all its contents. It is then recreated and checked with a probe file
+			// deleted with all its contents, unless it holds the settings or another instance of the
+			// program is running. It is then recreated and checked with a probe file
 			// that is written and deleted. The first folder that passes wins. If none passes, Temp
 			// is left at C:\examU.
 			foreach (var item in check)
 			{
 				Temp = Path.Combine(item, "examU");
-				if (Directory.Exists(Temp))
+				if (Directory.Exists(Temp) && Temp != Path.GetDirectoryName(Filename) && Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length == 1)
 				{
 					try
 					{
@@ -101,13 +103,16 @@ namespace LorraRex
 		{
 			try
 			{
-				// Overwrites settings.xml. Any failure is swallowed, so the caller never learns
-				// whether saving worked.
-				TextWriter sw = new StreamWriter(Filename);
-				serializer.Serialize(sw, opt);
-				sw.Close();
+				// Overwrites settings.xml. A failure is shown in a message box.
+				using (TextWriter sw = new StreamWriter(Filename))
+				{
+					serializer.Serialize(sw, opt);
+				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				System.Windows.MessageBox.Show("Could not save the settings!\n" + ex.Message, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+			}
 		}
 
 		public string Filename { get; private set; }
@@ -173,7 +178,10 @@ namespace LorraRex
 						File.WriteAllLines(info.FullName, value);
 					}
 				}
-				catch { }
+				catch (Exception ex)
+				{
+					System.Windows.MessageBox.Show("Could not save the list of open documents!\n" + ex.Message, "Error", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+				}
 			}
 		}
 	}

@@ -111,9 +111,8 @@ namespace LorraRex {
 				}
 			}
 
-			DirectoryInfo dir = new DirectoryInfo(path);
-            if (dir.Exists) {
-				foreach (FileInfo f in dir.GetFiles()) {
+            if (Directory.Exists(path)) {
+				foreach (FileInfo f in new DirectoryInfo(path).GetFiles()) {
 					if (f.Extension.ToLower() == ".xmu") {
 						var item = new RibbonGalleryItem() { Content = f.Name.Substring(0, f.Name.LastIndexOf('.')), Tag = f };
 						tutorialPanel.Items.Add(item);
@@ -490,7 +489,10 @@ namespace LorraRex {
 				File.Move(fl, fileOld);
 				text = File.ReadAllText(fileOld);
 			}
-			catch { return fl; }
+			catch (Exception ex) {
+				MessageBox.Show("Could not convert file " + fl + "!\n" + ex.Message, "Upgrade", MessageBoxButton.OK, MessageBoxImage.Error);
+				return fl;
+			}
 
 			String newFile = fl.Substring(0, fl.LastIndexOf('.')) + ".xmu";
 
@@ -1086,7 +1088,7 @@ namespace LorraRex {
 				string output = "";
 
 				if (docFile.Directory.FullName == dataFile.Directory.FullName) output = dataFile.Name;
-				else if (dataFile.Directory.FullName.StartsWith(docFile.Directory.FullName)) output = dataFile.FullName.Substring(docFile.Directory.FullName.Length+1);
+				else if (dataFile.Directory.FullName.StartsWith(docFile.Directory.FullName + "\\")) output = dataFile.FullName.Substring(docFile.Directory.FullName.Length+1);
 				else output = dlg.FileName;
 
 				doc.Insert("@importTF@\n\t\t\t" + output + "\n\t\t@;importTF@");

@@ -57,17 +57,19 @@ namespace LorraRex
         public static List<MatlabVersion> GetMatlabInstallations(Version pyver, string mlpath = null)
         {
             List<MatlabVersion> list = new List<MatlabVersion>();
+            Microsoft.Win32.RegistryKey key = null;
 
             try
             {
                 Version minVersion = new Version(9, pyver.Minor == 6 ? 3 : (pyver.Minor == 7 ? 6 : 9));
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MathWorks\MATLAB", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
+                key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\MathWorks\MATLAB", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
                 if (key != null)
                 {
                     foreach (string subKeyName in key.GetSubKeyNames())
                     {
                         MatlabVersion version = new MatlabVersion();
-                        version.Version = new Version(subKeyName);
+                        if (!Version.TryParse(subKeyName, out Version parsed)) continue;
+                        version.Version = parsed;
 
                         using (Microsoft.Win32.RegistryKey subkey = key.OpenSubKey(subKeyName))
                         {
@@ -86,10 +88,13 @@ namespace LorraRex
                         if (version.IsValid && version.Version >= minVersion)
                             list.Add(version);
                     }
-                    key.Close();
                 }
             }
             catch { }
+            finally
+            {
+                if (key != null) key.Close();
+            }
 
             return list;
         }

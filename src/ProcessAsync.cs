@@ -68,7 +68,7 @@ namespace LorraRex
                     {
                         App.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                         {
-                            that.sb_out.Append(e.Data);
+                            if (e.Data != null) { that.sb_out.AppendLine(e.Data); }
                             if (that.DataReceived != null) { that.DataReceived(e.Data, false); }
                         }));
                     };
@@ -81,14 +81,13 @@ namespace LorraRex
                     {
                         App.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                         {
-                            that.sb_err.Append(e.Data);
+                            if (e.Data != null) { that.sb_err.AppendLine(e.Data); }
                             if (that.DataReceived != null) { that.DataReceived(e.Data, true); }
                         }));
                     };
                     p.BeginErrorReadLine();
                 }
 
-                that.running = true;
                 p.WaitForExit();
                 that.RaiseExit(p.ExitCode);
             }
@@ -100,6 +99,10 @@ namespace LorraRex
             catch
             {
                 that.RaiseExit(int.MinValue);
+            }
+            finally
+            {
+                if (p != null) { p.Dispose(); }
             }
         }
 
@@ -135,6 +138,7 @@ namespace LorraRex
             if (running == true) { return; }
             sb_out = new StringBuilder();
             sb_err = new StringBuilder();
+            running = true;
             t = new Thread(DoWork);
             t.Start(this);
         }

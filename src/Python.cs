@@ -42,25 +42,27 @@ namespace LorraRex
         {
             try
             {
-                Process p = new Process();
-                p.StartInfo = Python.CreateProcessStartInfo();
-                p.StartInfo.Arguments = "--version";
-                p.StartInfo.RedirectStandardOutput = true;
-
-                if (p.Start())
+                using (Process p = new Process())
                 {
-                    p.WaitForExit();
-                    try
+                    p.StartInfo = Python.CreateProcessStartInfo();
+                    p.StartInfo.Arguments = "--version";
+                    p.StartInfo.RedirectStandardOutput = true;
+
+                    if (p.Start())
                     {
-                        string stdout = p.StandardOutput.ReadToEnd();
-                        Regex regex = new Regex("([0-9.]+)");
-                        Match m = regex.Match(stdout);
-                        if (m.Success)
+                        p.WaitForExit();
+                        try
                         {
-                            return new Version(m.Groups[1].Value);
+                            string stdout = p.StandardOutput.ReadToEnd();
+                            Regex regex = new Regex("([0-9.]+)");
+                            Match m = regex.Match(stdout);
+                            if (m.Success)
+                            {
+                                return new Version(m.Groups[1].Value);
+                            }
                         }
+                        catch { }
                     }
-                    catch { }
                 }
             }
             catch { }
@@ -77,17 +79,21 @@ namespace LorraRex
             string stdout = null;
             try
             {
-                Process p = new Process();
-                p.StartInfo = Python.CreateProcessStartInfo();
-                p.StartInfo.RedirectStandardError = true;
-                p.StartInfo.RedirectStandardOutput = true;
-                p.StartInfo.Arguments = "-u -c \"import matlab.engine;print(matlab.engine._engine_dir)\"";
-
-                if (p.Start())
+                using (Process p = new Process())
                 {
-                    p.WaitForExit();
-                    try { stdout += p.StandardOutput.ReadToEnd(); } catch { }
-                    try { stdout += p.StandardError.ReadToEnd(); } catch { }
+                    p.StartInfo = Python.CreateProcessStartInfo();
+                    p.StartInfo.RedirectStandardError = true;
+                    p.StartInfo.RedirectStandardOutput = true;
+                    p.StartInfo.Arguments = "-u -c \"import matlab.engine;print(matlab.engine._engine_dir)\"";
+
+                    if (p.Start())
+                    {
+                        // stderr is read while stdout is, so that neither pipe fills before the exit.
+                        var stderr = p.StandardError.ReadToEndAsync();
+                        try { stdout += p.StandardOutput.ReadToEnd(); } catch { }
+                        try { stdout += stderr.Result; } catch { }
+                        p.WaitForExit();
+                    }
                 }
             }
             catch { }
@@ -106,15 +112,17 @@ namespace LorraRex
 
             try
             {
-                Process p = new Process();
-                p.StartInfo = Python.CreateProcessStartInfo();
-                p.StartInfo.CreateNoWindow = false;
-                p.StartInfo.UseShellExecute = false;
-                p.StartInfo.Arguments = "setup.py build --build-base=\"" + temp + "\" install";
-                p.StartInfo.WorkingDirectory = path;
-                if (p.Start())
+                using (Process p = new Process())
                 {
-                    p.WaitForExit();
+                    p.StartInfo = Python.CreateProcessStartInfo();
+                    p.StartInfo.CreateNoWindow = false;
+                    p.StartInfo.UseShellExecute = false;
+                    p.StartInfo.Arguments = "setup.py build --build-base=\"" + build + "\" install";
+                    p.StartInfo.WorkingDirectory = path;
+                    if (p.Start())
+                    {
+                        p.WaitForExit();
+                    }
                 }
             }
             catch { }
@@ -209,7 +217,12 @@ namespace LorraRex
 
         public MatlabDaemon() : base(Python.CreateProcessStartInfo())
         {
+        }
+
+        public override void Start()
+        {
             psi.Arguments = "-u -c \"import zalsadex.compiler; zalsadex.compiler.main()\" --background=True --mldaemontimeout=" + Timeout.ToString() + " --start-matlab-daemon";
+            base.Start();
         }
 
         public void StartDaemon()
@@ -221,11 +234,13 @@ namespace LorraRex
         {
             try
             {
-                Process p = new Process();
-                p.StartInfo = Python.CreateProcessStartInfo();
-                p.StartInfo.Arguments = "-u -c \"import zalsadex.compiler; zalsadex.compiler.main()\" --background=True --stop-matlab-daemon";
-                p.Start();
-                p.WaitForExit(1000);
+                using (Process p = new Process())
+                {
+                    p.StartInfo = Python.CreateProcessStartInfo();
+                    p.StartInfo.Arguments = "-u -c \"import zalsadex.compiler; zalsadex.compiler.main()\" --background=True --stop-matlab-daemon";
+                    p.Start();
+                    p.WaitForExit(1000);
+                }
             }
             catch { }
         }

@@ -63,8 +63,8 @@ namespace LorraRex.Excel
 
       SharedStringTablePart sharedStringTablePart = null;
 
-      CellFormats cellFormats = doc.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats;
-      Fonts fonts = doc.WorkbookPart.WorkbookStylesPart.Stylesheet.Fonts;
+      CellFormats cellFormats = doc.WorkbookPart.WorkbookStylesPart?.Stylesheet.CellFormats;
+      Fonts fonts = doc.WorkbookPart.WorkbookStylesPart?.Stylesheet.Fonts;
 
       SheetData sdata = wsheet.Elements<SheetData>().First();
       object o = null;
