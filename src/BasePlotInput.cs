@@ -59,7 +59,7 @@ namespace LorraRex {
 			return sb.ToString();
 		}
 
-		private static string Quote(string text) {
+		protected static string Quote(string text) {
 			return text.Replace("\\", "\\\\").Replace("'", "\\'");
 		}
 	}

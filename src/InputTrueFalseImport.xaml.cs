@@ -452,8 +452,8 @@ namespace LorraRex
         /// <returns></returns>
         string read_excel_cell_with_format(object cell)
         {
-            if (cell.GetType() != typeof(Excel.String) && cell.GetType() != typeof(Excel.StringCollection))
-                return null;
+            if (cell == null || (cell.GetType() != typeof(Excel.String) && cell.GetType() != typeof(Excel.StringCollection)))
+                return "";
 
             List<Excel.String> collection = new List<Excel.String>();
 

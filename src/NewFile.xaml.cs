@@ -216,7 +216,10 @@ namespace LorraRex
                 DialogResult = true;
                 Close();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not write file " + tbFilePath.Text + "!\n" + ex.Message, "Write error", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         /// <summary>

@@ -148,7 +148,7 @@ namespace LorraRex
                 RaiseUpdate(argNew);
             }
             this.ProblemType = argNew.NewProblemType;
-            return true;
+            return this.ProblemType != null;
         }
 
         public override string UpdateText(string text)

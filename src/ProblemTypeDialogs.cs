@@ -112,9 +112,9 @@ namespace LorraRex
             udGlobalDeduction.IsEnabled = (sender as CheckBox).IsChecked == true;
             if (udGlobalDeduction.IsEnabled == false)
             {
+                udGlobalDeduction.Value = 0;
                 if (options.ContainsKey("tfdeduction"))
                     options.Remove("tfdeduction");
-                udGlobalDeduction.Value = 0;
             }
         }
 
@@ -128,10 +128,12 @@ namespace LorraRex
             udGlobalTolerance.IsEnabled = (sender as CheckBox).IsChecked == true;
             if (udGlobalTolerance.IsEnabled == false)
             {
+                udGlobalTolerance.Value = 0.001;
                 if (options.ContainsKey("tolerance"))
                     options.Remove("tolerance");
-                udGlobalTolerance.Value = 0.001;
             }
+            else
+                options["tolerance"] = udGlobalTolerance.Value;
         }
 
         private void cbKeepfloat_CheckedChanged(object sender, RoutedEventArgs e)
@@ -212,9 +214,9 @@ namespace LorraRex
             udGlobalDeduction.IsEnabled = (sender as CheckBox).IsChecked == true;
             if (udGlobalDeduction.IsEnabled == false)
             {
+                udGlobalDeduction.Value = 0;
                 if (options.ContainsKey("tfdeduction"))
                     options.Remove("tfdeduction");
-                udGlobalDeduction.Value = 0;
             }
         }
     }

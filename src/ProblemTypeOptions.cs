@@ -207,8 +207,8 @@ namespace LorraRex
             udGlobalDeduction.IsEnabled = ((CheckBox)sender).IsChecked == true;
             if (udGlobalDeduction.IsEnabled == false)
             {
-                if (options.ContainsKey("tfdeduction")) options.Remove("tfdeduction");
                 udGlobalDeduction.Value = 0;
+                if (options.ContainsKey("tfdeduction")) options.Remove("tfdeduction");
             }
         }
 
@@ -222,9 +222,10 @@ namespace LorraRex
             udGlobalTolerance.IsEnabled = ((CheckBox)sender).IsChecked == true;
             if (udGlobalTolerance.IsEnabled == false)
             {
-                if (options.ContainsKey("tolerance")) options.Remove("tolerance");
                 udGlobalTolerance.Value = 0.001;
+                if (options.ContainsKey("tolerance")) options.Remove("tolerance");
             }
+            else options["tolerance"] = udGlobalTolerance.Value;
         }
 
         private void cbFullexam_CheckedChanged(object sender, RoutedEventArgs e)

@@ -73,10 +73,11 @@ namespace LorraRex
             if (_dataInit)
                 return;
             var tmp = new string[udRows.Value, udCols.Value];
+            var view = tableGrid.ItemsSource as DataView;
             for (int r = 0; r < Math.Min(_dataArray.GetLength(0), tmp.GetLength(0)); r++)
             {
                 for (int c = 0; c < Math.Min(_dataArray.GetLength(1), tmp.GetLength(1)); c++)
-                    tmp[r, c] = _dataArray[r, c];
+                    tmp[r, c] = view != null ? view.Table.Rows[r].ItemArray[c] as string : _dataArray[r, c];
             }
             _dataArray = tmp;
             int rows = _dataArray.GetLength(0);

@@ -122,7 +122,7 @@ namespace LorraRex
             // HTML file in the temp folder.
             using (var provider = MD5.Create())
             {
-                byte[] input = provider.ComputeHash(Encoding.ASCII.GetBytes(of.FullName));
+                byte[] input = provider.ComputeHash(Encoding.UTF8.GetBytes(of.FullName));
                 StringBuilder sb = new StringBuilder();
                 for (int i = 0; i < input.Length; i++)
                 {
@@ -132,8 +132,9 @@ namespace LorraRex
                 PreviewFile = System.IO.Path.Combine(GlobalOptions.Instance.Temp, sb.ToString() + ".html");
             }
 
-            // WPF reports a bare F10 as Key.System, which is why the second branch exists. In both
-            // branches the key is marked handled even when Alt is held and Compile is not called.
+            // WPF reports a bare F10 as Key.System with SystemKey F10, which is why the second branch
+            // exists. In both branches F10 is marked handled even when Alt is held and Compile is not
+            // called; other Alt keys pass on.
             editor.PreviewKeyDown += (sender, e) =>
             {
                 if (e.Key == Key.F10)
@@ -142,7 +143,7 @@ namespace LorraRex
                         Compile();
                     e.Handled = true;
                 }
-                if (e.Key == Key.System)
+                if (e.Key == Key.System && e.SystemKey == Key.F10)
                 {
                     if (Compile != null && !e.KeyboardDevice.IsKeyDown(Key.LeftAlt) && !e.KeyboardDevice.IsKeyDown(Key.RightAlt))
                         Compile();
@@ -355,7 +356,7 @@ namespace LorraRex
         {
             string text = "";
             int start = editor.Document.Text.IndexOf("@" + bn + "@");
-            if (start > 0)
+            if (start >= 0)
             {
                 text = editor.Document.Text.Substring(start + bn.Length + 2);
 

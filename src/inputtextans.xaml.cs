@@ -43,6 +43,9 @@ namespace LorraRex
 
             // validation
             Validate();
+
+            // the regular expression test timer ends with the window
+            Closed += (s, e) => { if (timer != null) timer.Stop(); };
         }
 
         public string Code

@@ -66,7 +66,7 @@ namespace LorraRex {
             string labels = "labels = [";
 			foreach (string colName in this.dataGrid.ColumnHeaders) {
 				if (labels != "labels = [") { labels += ", "; }
-				labels += "'" + colName + "'"; 
+				labels += "'" + Quote(colName) + "'"; 
 			}
 			rsb.AppendLine(labels + "]");
 			for (int r = 0; r < this.dataGrid.Rows; r++) {

@@ -20,13 +20,13 @@ namespace LorraRex {
 
 			this.dataGrid.ItemsSource = this.dataTable;
 			this.dataGrid.AddingNewItem += (sender, e) => {
-				this.Valid = this.dataGrid.Items.Count > 1;
+				DataList_CollectionChanged(this.dataTable, null);
 			};
 			this.dataGrid.CellEditEnding += (sender, e) => {
-				this.Valid = this.dataGrid.Items.Count > 1;
+				DataList_CollectionChanged(this.dataTable, null);
 			};
 			this.dataGrid.RowEditEnding += (sender, e) => {
-				this.Valid = this.dataGrid.Items.Count > 1;
+				DataList_CollectionChanged(this.dataTable, null);
 			};
 			this.dataGrid.InitializingNewItem += (sender, e) => {
 				(e.NewItem as PieChartDataModel).Name = "Dataset " + this.dataTable.Count;
@@ -67,7 +67,7 @@ namespace LorraRex {
 			string explode = "explode = (";
 			for(int i = 0; i < this.dataTable.Count; i++) {
 				if(i > 0) { labels += ", "; fracs += ", "; explode += ", "; }
-				labels += "'" + this.dataTable[i].Name + "'";
+				labels += "'" + Quote(this.dataTable[i].Name) + "'";
 				fracs += this.dataTable[i].Value.ToString(CultureInfo.InvariantCulture);
 				explode += this.dataTable[i].Slice.ToString(CultureInfo.InvariantCulture);
 			}

@@ -70,7 +70,7 @@ namespace LorraRex {
 				}
 			}
 			foreach (KeyValuePair<string, List<string>> pair in data) {
-				rsb.AppendLine("plot([" + string.Join(",", pair.Value) + "],label='" + pair.Key +  "');");
+				rsb.AppendLine("plot([" + string.Join(",", pair.Value) + "],label='" + Quote(pair.Key) +  "');");
 			}
 		}
 	}
