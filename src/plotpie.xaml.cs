@@ -23,7 +23,8 @@ namespace LorraRex {
 				DataList_CollectionChanged(this.dataTable, null);
 			};
 			this.dataGrid.CellEditEnding += (sender, e) => {
-				DataList_CollectionChanged(this.dataTable, null);
+				// the edit reaches the row after this event
+				this.Dispatcher.BeginInvoke(new Action(() => DataList_CollectionChanged(this.dataTable, null)));
 			};
 			this.dataGrid.RowEditEnding += (sender, e) => {
 				DataList_CollectionChanged(this.dataTable, null);
