@@ -147,8 +147,8 @@ namespace LorraRex
             foreach (KeyValuePair<string, string> keyValue in data)
             {
                 string spacing = " - " + keyValue.Key + ":";
-                // This pads each key to one space past the longest key. With ZALSADEX (4) and
-                // Framework (9), max is 9, so ZALSADEX gets 6 spaces and Framework gets 1, and both
+                // This pads each key to one space past the longest key. With ZALSADEX (8) and
+                // Framework (9), max is 9, so ZALSADEX gets 2 spaces and Framework gets 1, and both
                 // values start at column 14.
                 for (int i = keyValue.Key.Length; i < max + 1; i++)
                 {
@@ -163,9 +163,9 @@ namespace LorraRex
 
             // The name carries the time to the second, so two crashes within the same second share
             // a path, and the later report overwrites the earlier one.
-            string directory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\zalsadex-crash-" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".log";
-            System.IO.File.WriteAllText(directory, sb.ToString());
-            System.Diagnostics.Process.Start(directory);
+            string logFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\zalsadex-crash-" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".log";
+            System.IO.File.WriteAllText(logFile, sb.ToString());
+            System.Diagnostics.Process.Start(logFile);
         }
     }
 }

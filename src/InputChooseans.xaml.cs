@@ -89,19 +89,19 @@ namespace LorraRex {
       this.Close();
     }
     private void Validate() {
-      int t = 0;
-      int f = 0;
+      int answers = 0;
+      int correct = 0;
       for (int i = 0; i < this.lstTFV.Count; i++) {
         if (!string.IsNullOrEmpty(this.lstTFV[i].Value) && !string.IsNullOrWhiteSpace(this.lstTFV[i].Value)) {
-          t++;
+          answers++;
         }
         if (this.lstTFV[i].TF) {
-          f++;
+          correct++;
         }
       }
       // OK needs at least two non-blank answers and at least one correct flag. The two counts are
       // independent, so a flagged blank row still counts as correct.
-      this.btnOK.IsEnabled = t > 1 && f > 0;
+      this.btnOK.IsEnabled = answers > 1 && correct > 0;
     }
     public bool Dialog() {
       return this.ShowDialog() == true;

@@ -470,25 +470,25 @@ namespace LorraRex
 
             for (int j = 0; j < collection.Count; j++)
             {
-                string post2 = "";
+                string closingTags = "";
 
                 if (collection[j].Bold)
                 {
                     txt += "@em@";
-                    post2 = "@;em@" + post2;
+                    closingTags = "@;em@" + closingTags;
                 }
                 if (collection[j].Italic)
                 {
                     txt += "@it@";
-                    post2 = "@;it@" + post2;
+                    closingTags = "@;it@" + closingTags;
                 }
                 if (collection[j].Underline)
                 {
                     txt += "@uline@";
-                    post2 = "@;uline@" + post2;
+                    closingTags = "@;uline@" + closingTags;
                 }
 
-                txt += collection[j].Text + post2;
+                txt += collection[j].Text + closingTags;
             }
 
             return txt + post;

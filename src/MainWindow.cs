@@ -243,12 +243,12 @@ namespace LorraRex {
 
 			KeyUp += MainWindow_KeyUp;
 
-			var timerPreview = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(2.0) };
-            timerPreview.Tick += (a, b) => {
+			var timerFoldings = new DispatcherTimer() { Interval = TimeSpan.FromSeconds(2.0) };
+            timerFoldings.Tick += (a, b) => {
                 var doc = GetActiveUserDocument();
 				if (doc != null) doc.UpdateFoldings();
             };
-            timerPreview.Start();
+            timerFoldings.Start();
 		}
 
 		private void MainWindow_KeyUp(object sender, System.Windows.Input.KeyEventArgs e) {
@@ -355,8 +355,8 @@ namespace LorraRex {
 				}
 			}
 
-			string pathPython = System.IO.Path.Combine(of.Directory.FullName, "requirements.txt");
-			if (System.IO.File.Exists(pathPython)) run_async_prog(new PipProcess(pathPython));
+			string requirementsFile = System.IO.Path.Combine(of.Directory.FullName, "requirements.txt");
+			if (System.IO.File.Exists(requirementsFile)) run_async_prog(new PipProcess(requirementsFile));
 
 			TabItem doc = new TabItem();
 
@@ -389,7 +389,7 @@ namespace LorraRex {
 					ribbonGalleryLanguage.SelectedValue = ud.PropertyLanguageString;
 				}
 				if (e.PropertyName == "PropertyRoundedNote") {
-					ribbonCheckboxTolerance.IsChecked = ud.PropertyRoundedNote == true;
+					ribbonCheckboxRoundedNote.IsChecked = ud.PropertyRoundedNote == true;
 				}
 				if (e.PropertyName == "PropertyProblemType") {
 					ActiveType = ud.PropertyProblemType;
@@ -496,15 +496,15 @@ namespace LorraRex {
 
 			String newFile = fl.Substring(0, fl.LastIndexOf('.')) + ".xmu";
 
-			String[] Line1 = { @"\linebreak", @"\parbreak", @"\hrulefill", @"\begin{emphasize}", @"\end{emphasize}",
+			String[] oldCommands = { @"\linebreak", @"\parbreak", @"\hrulefill", @"\begin{emphasize}", @"\end{emphasize}",
 			@"\begin{italics}", @"\end{italics}", @"\begin{underline}", @"\end{underline}", @"\begin{footnotesize}",
 			@"\end{footnotesize}", @"\begin{lstlisting}", @"\end{lstlisting}", @"\begin{alignleft}", @"\end{alignleft}",
 			@"\begin{aligncenter}", @"\end{aligncenter}", @"\begin{alignright}", @"\end{alignright}", @"\begin{enumerate}",
 			@"\end{enumerate}", @"\begin{itemize}", @"\end{itemize}" };
-			String[] Line2 = { @"@lb;@", @"@pb;@", @"@hr;@", @"@em@", @"@;em@", @"@it@", @"@;it@", @"@uline@", @"@;uline@",
+			String[] newTags = { @"@lb;@", @"@pb;@", @"@hr;@", @"@em@", @"@;em@", @"@it@", @"@;it@", @"@uline@", @"@;uline@",
 				@"@small@", @"@;small@", @"@lstlisting@", @"@;lstlisting@", @"@left@", @"@;left@", @"@center@", @"@;center@",
 				@"@right@", @"@;right@", @"@enumerate@", @"@;enumerate@", @"@itemize@", @"@;itemize@" };
-			for (int j = 0; j < Line1.Length; j++) text = text.Replace(Line1[j], Line2[j]);
+			for (int j = 0; j < oldCommands.Length; j++) text = text.Replace(oldCommands[j], newTags[j]);
 
 			foreach (var o in new String[] { "matplot", "table", "label", "image", "background", "drag", "drop", "group", "left", "top", "content", "importTF",
 				"properties", "german", "english", "problemtype", "problem", "exam", "preamble", "config", "intro", "matlabfuncans", "points", "init", "initcondition",
@@ -549,9 +549,9 @@ namespace LorraRex {
 					}
 				}
 
-				xlistitem gal = stack.Pop();
-				gal.itemize();
-				text = gal.text;
+				xlistitem root = stack.Pop();
+				root.itemize();
+				text = root.text;
 			}
 
 			j1 = text.IndexOf("@TF@");
@@ -904,11 +904,11 @@ namespace LorraRex {
 			doc.PropertyLanguageString = ribbonGalleryLanguage.SelectedValue as string;
 		}
 
-		private void ribbonConfigToleranceView_Change(object sender, RoutedEventArgs e) {
+		private void ribbonConfigRoundedNote_Change(object sender, RoutedEventArgs e) {
 			var doc = GetActiveUserDocument();
 			if (doc == null) return;
 
-			doc.PropertyRoundedNote = ribbonCheckboxTolerance.IsChecked;
+			doc.PropertyRoundedNote = ribbonCheckboxRoundedNote.IsChecked;
 		}
 
 		private void ribbonConfigShuffleTasks_Change(object sender, RoutedEventArgs e) {
@@ -972,7 +972,7 @@ namespace LorraRex {
 			if (doc == null) return;
 
 			ICodeInsert code;
-			code = new InputNumericalans(ribbonCheckboxTolerance.IsChecked == true);
+			code = new InputNumericalans(ribbonCheckboxRoundedNote.IsChecked == true);
 
 			if (code.Dialog()) {
 				doc.Insert(code.Code);
@@ -1126,7 +1126,7 @@ namespace LorraRex {
 			if (doc == null) {
 				ribbonCheckboxMatlab.IsChecked = false;
 				ribbonGalleryLanguage.SelectedValue = "Not defined";
-				ribbonCheckboxTolerance.IsChecked = true;
+				ribbonCheckboxRoundedNote.IsChecked = true;
 				ribbonCheckboxShuffleTasks.IsChecked = true;
 				return;
 			}
@@ -1134,7 +1134,7 @@ namespace LorraRex {
 			doc.ReadBlocks();
 			ribbonCheckboxMatlab.IsChecked = doc.PropertyMatlab;
 			ribbonGalleryLanguage.SelectedValue = doc.PropertyLanguageString;
-			ribbonCheckboxTolerance.IsChecked = doc.PropertyRoundedNote;
+			ribbonCheckboxRoundedNote.IsChecked = doc.PropertyRoundedNote;
 			ribbonCheckboxShuffleTasks.IsChecked = doc.PropertyShuffleTasks;
 
 			string content = "<html></html>";
@@ -1233,7 +1233,7 @@ namespace LorraRex {
 				doc.ReadBlocks();
 				ribbonCheckboxMatlab.IsChecked = doc.PropertyMatlab == true;
 				ribbonGalleryLanguage.SelectedValue = doc.PropertyLanguageString;
-				ribbonCheckboxTolerance.IsChecked = doc.PropertyRoundedNote == true;
+				ribbonCheckboxRoundedNote.IsChecked = doc.PropertyRoundedNote == true;
 				ribbonCheckboxShuffleTasks.IsChecked = doc.PropertyShuffleTasks == true;
 				ActiveType = doc.PropertyProblemType;
 			}

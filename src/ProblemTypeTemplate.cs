@@ -6,30 +6,30 @@ namespace LorraRex
     {
         public override string GetFile(Dictionary<string, object> options)
         {
-            Block content = new Block("problem", false);
-            content.Content.Add(CreateConfig(options));
-            content.Content.Add(new Block("problemtype", "essay", false));
-            content.Content.Add(new Block("name", options["name"] as string, false));
+            Block problem = new Block("problem", false);
+            problem.Content.Add(CreateConfig(options));
+            problem.Content.Add(new Block("problemtype", "essay", false));
+            problem.Content.Add(new Block("name", options["name"] as string, false));
 
-            content.Content.Add(new Block("preamble", "", false));
+            problem.Content.Add(new Block("preamble", "", false));
 
             Block answer = new Block("answer", false);
             answer.Content.Add(new Block("label", "answer1", true));
             answer.Content.Add("");
-            content.Content.Add(answer);
+            problem.Content.Add(answer);
 
-            Block body = new Block("content", "", false);
-            body.Content.Add("@essay(" + options["points"].ToString() + ", answer=answer1, editor=" + options["editor"].ToString() + ", lines=" + options["lines"].ToString() + ", upload=False)@");
-            content.Content.Add(body);
+            Block content = new Block("content", "", false);
+            content.Content.Add("@essay(" + options["points"].ToString() + ", answer=answer1, editor=" + options["editor"].ToString() + ", lines=" + options["lines"].ToString() + ", upload=False)@");
+            problem.Content.Add(content);
 
-            return content.ToString(0);
+            return problem.ToString(0);
         }
     }
     public class ProblemTypeUploadTemplate : ProblemTypeTemplate
     {
         public override string GetFile(Dictionary<string, object> options)
         {
-            Block content = new Block("problem", false)
+            Block problem = new Block("problem", false)
             {
                 Content =
                 {
@@ -40,11 +40,11 @@ namespace LorraRex
                 }
             };
 
-            Block body = new Block("content", "", false);
-            body.Content.Add("@upload(1)@");
-            content.Content.Add(body);
+            Block content = new Block("content", "", false);
+            content.Content.Add("@upload(1)@");
+            problem.Content.Add(content);
 
-            return content.ToString(0);
+            return problem.ToString(0);
         }
     }
 }

@@ -122,11 +122,11 @@ namespace LorraRex
             // HTML file in the temp folder.
             using (var provider = MD5.Create())
             {
-                byte[] input = provider.ComputeHash(Encoding.UTF8.GetBytes(of.FullName));
+                byte[] hash = provider.ComputeHash(Encoding.UTF8.GetBytes(of.FullName));
                 StringBuilder sb = new StringBuilder();
-                for (int i = 0; i < input.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
-                    sb.Append(input[i].ToString("X2"));
+                    sb.Append(hash[i].ToString("X2"));
                 }
 
                 PreviewFile = System.IO.Path.Combine(GlobalOptions.Instance.Temp, sb.ToString() + ".html");

@@ -16,7 +16,7 @@ namespace LorraRex
 
   /// <summary>
   /// Delegate to watch the value change inside 
-  /// <see cref="ValidatingWizardPage"/>.
+  /// <see cref="UpDown"/>.
   /// </summary>
   public delegate void ValueChangedHandle(object sender, EventArgs e);
 

@@ -22,7 +22,7 @@ namespace LorraRex
             DataContext = this;
             InitializeComponent();
 
-            bh = Height;
+            baseHeight = Height;
 
             // add events for validation purposes
             tbValue.TextChanged += (s, e) => { Validate(); };
@@ -140,7 +140,7 @@ namespace LorraRex
             btnOK.IsEnabled = iValide > 0;
         }
 
-        double bh;
+        double baseHeight;
         private void rbNumberOfValues_CheckedChanged(object sender, RoutedEventArgs e)
         {
             if (rbVCMore == null || dataGrid == null || tbValue == null || udPoints == null || rowExtend == null)
@@ -148,7 +148,7 @@ namespace LorraRex
 
             if (rbVCMore.IsChecked == true)
             {
-                Height = bh + 80;
+                Height = baseHeight + 80;
                 dataGrid.Visibility = Visibility.Visible;
                 tbValue.Visibility = Visibility.Hidden;
                 udPoints.Visibility = Visibility.Hidden;
@@ -156,7 +156,7 @@ namespace LorraRex
             }
             else
             {
-                Height = bh;
+                Height = baseHeight;
                 dataGrid.Visibility = Visibility.Hidden;
                 tbValue.Visibility = Visibility.Visible;
                 udPoints.Visibility = Visibility.Visible;

@@ -23,7 +23,7 @@ namespace LorraRex
             DataContext = this;
             InitializeComponent();
 
-            bh = Height;
+            baseHeight = Height;
 
             // add events for validation purposes
             tbValue.TextChanged += (s, e) => { Validate(); };
@@ -139,7 +139,7 @@ namespace LorraRex
                  || rowExtend2 == null || lblTest == null || tbTest == null)
                 return;
 
-            var newheight = bh;
+            var newheight = baseHeight;
 
             // since no regex with multiple mode
             if (rbVCMore.IsChecked == true && sender == rbVCMore)
@@ -196,7 +196,7 @@ namespace LorraRex
             Validate();
         }
 
-        double bh;
+        double baseHeight;
         DispatcherTimer timer;
 
         private void Timer_Tick(object sender, EventArgs e)
