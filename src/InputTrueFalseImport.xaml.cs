@@ -466,7 +466,6 @@ namespace LorraRex
             }
 
             string txt = "";
-            string post = "";
 
             for (int j = 0; j < collection.Count; j++)
             {
@@ -491,7 +490,7 @@ namespace LorraRex
                 txt += collection[j].Text + closingTags;
             }
 
-            return txt + post;
+            return txt;
         }
 
         #endregion

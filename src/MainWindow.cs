@@ -528,7 +528,7 @@ namespace LorraRex {
 			}
 
 			if (list.Count > 0) {
-				list.Sort((System.Comparison<KeyValuePair<int, String>>)((KeyValuePair<int, string> a, KeyValuePair<int, string> b) => a.Key.CompareTo(b.Key)));
+				list.Sort((a, b) => a.Key.CompareTo(b.Key));
 
 				Stack<xlistitem> stack = new Stack<xlistitem>();
 				stack.Push(new xlistitem { sublists = new List<xlistitem>(), text = text });

@@ -52,8 +52,7 @@ namespace LorraRex
                 {
                     // OnLoad decodes all pixels now, so the frame still works after the using
                     // block disposes the stream.
-                    var icon = BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
-                    return icon;
+                    return BitmapFrame.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                 }
             }
             catch

@@ -98,7 +98,7 @@ namespace LorraRex
             Block config = new Block("config", false); // Config block
 
             string[] names = new string[] { "matlab", "examdebug", "problemdebug", "debug", "fullexam", "preview", "tolerance", "tfdeduction", "shuffletasks", "language", "roundednote", "latextables", "keepfloat", "feedback", "commentfield", "wildcards", "simplevectors", "breaktranslation" };
-            object[] defaults = new object[] { false, false, true, false, false, true, (double)0.001, 0, true, "english", true, false, false, true, true, true, false, true };
+            object[] defaults = new object[] { false, false, true, false, false, true, 0.001, 0, true, "english", true, false, false, true, true, true, false, true };
 
             for (int i = 0; i < names.Length; ++i)
             {

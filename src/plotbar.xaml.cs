@@ -30,11 +30,11 @@ namespace LorraRex {
 			this.dataGrid.ColumnHeaders = new string[] { "Dataset A", "Dataset B", "Dataset C", "Dataset D", "Dataset E" };
 			this.dataGrid.Rows = 3;
 			for(int r = 0; r < this.dataGrid.Rows; r++) {
-				this.dataGrid.DataTable.Rows[r][0] = (double)(rnd.Next(0, 1000) / 10.0);
-				this.dataGrid.DataTable.Rows[r][1] = (double)(rnd.Next(0, 1000) / 10.0);
-				this.dataGrid.DataTable.Rows[r][2] = (double)(rnd.Next(0, 1000) / 10.0);
-				this.dataGrid.DataTable.Rows[r][3] = (double)(rnd.Next(0, 1000) / 10.0);
-				this.dataGrid.DataTable.Rows[r][4] = (double)(rnd.Next(0, 1000) / 10.0);
+				this.dataGrid.DataTable.Rows[r][0] = rnd.Next(0, 1000) / 10.0;
+				this.dataGrid.DataTable.Rows[r][1] = rnd.Next(0, 1000) / 10.0;
+				this.dataGrid.DataTable.Rows[r][2] = rnd.Next(0, 1000) / 10.0;
+				this.dataGrid.DataTable.Rows[r][3] = rnd.Next(0, 1000) / 10.0;
+				this.dataGrid.DataTable.Rows[r][4] = rnd.Next(0, 1000) / 10.0;
 			}
 		}
 

@@ -37,7 +37,7 @@ namespace LorraRex {
 			int[] vals = new int[] { rnd.Next(0, 100), rnd.Next(0, 100), rnd.Next(0, 100), rnd.Next(0, 100), rnd.Next(0, 100) };
 			int totalVal = vals.Sum();
 			int maxVal = vals.Max();
-			for (int i = 0; i < 5; i++) {
+			for (int i = 0; i < vals.Length; i++) {
 				this.dataTable.Add(new PieChartDataModel() { Name = "Dataset " + (i + 1), Slice = (vals[i] == maxVal ? 0.05 : 0), Value = vals[i] * 100.0 / totalVal} );
             }
 		}

@@ -32,8 +32,8 @@ namespace LorraRex {
 			this.dataGrid.ColumnHeaders = new string[] { "Dataset A", "Dataset B" };
 			this.dataGrid.Rows = 10;
 			for(int r = 0; r < this.dataGrid.Rows; r++) {
-				this.dataGrid.DataTable.Rows[r][0] = (double)(rnd.Next(0, 1000) / 10.0);
-				this.dataGrid.DataTable.Rows[r][1] = (double)(rnd.Next(0, 1000) / 10.0);
+				this.dataGrid.DataTable.Rows[r][0] = rnd.Next(0, 1000) / 10.0;
+				this.dataGrid.DataTable.Rows[r][1] = rnd.Next(0, 1000) / 10.0;
 			}
 		}
 

@@ -166,7 +166,7 @@ namespace LorraRex.Excel
               int fidx = int.Parse(cf.FontId.InnerText);
               if ((cf.ApplyFont != null) && (fidx >= 0))
               {
-                Font f = (Font)fonts.Elements<Font>().ElementAt(fidx);
+                Font f = fonts.Elements<Font>().ElementAt(fidx);
                 if (f.Bold != null)
                 {
                   str.Bold = true;
@@ -186,7 +186,7 @@ namespace LorraRex.Excel
               int fidx = int.Parse(cf.FontId.InnerText);
               if ((cf.ApplyFont != null) && (fidx >= 0))
               {
-                Font f = (Font)fonts.Elements<Font>().ElementAt(fidx);
+                Font f = fonts.Elements<Font>().ElementAt(fidx);
                 StringCollection strc = (StringCollection)o;
                 for(int i = 0;i < strc.Count; i++)              
                 {
@@ -331,7 +331,6 @@ namespace LorraRex.Excel
         using (SpreadsheetDocument doc = SpreadsheetDocument.Open(filePath, false))
         {
           List<Sheet> sheets = new List<Sheet>();
-          WorkbookPart wbp = doc.WorkbookPart;
           for (int i = 0; i < doc.WorkbookPart.Workbook.Sheets.ChildElements.Count; i++)
           {
             S.Sheet s = (S.Sheet)doc.WorkbookPart.Workbook.Sheets.ChildElements.GetItem(i);
